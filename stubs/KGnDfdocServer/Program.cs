@@ -128,7 +128,7 @@ namespace KGnDfdocServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Llamada("ProgramLogin", pDataIN);
+            Llamada("ProgramLogin", (object)pDataIN);
             string lUsuario = pDataIN != null && pDataIN.Length > 0 ? Convert.ToString(pDataIN[0]) : "";
             if (lUsuario == "")
             {
