@@ -144,7 +144,7 @@ namespace KGnDfdocServer
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Llamada("Generic", pDataIN);
+            Llamada("Generic", (object)pDataIN);
             pDataOUT = pDataIN;
             return pDataIN.Length;
         }
@@ -172,13 +172,13 @@ namespace KGnDfdocServer
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Llamada("GenerarRMT", pDataIN);
+            Llamada("GenerarRMT", (object)pDataIN);
             return pDataIN.Length;
         }
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            Llamada("AsignaEmpresa", pDataIN);
+            Llamada("AsignaEmpresa", (object)pDataIN);
             string lEmpresa = pDataIN.Length > 0 ? Convert.ToString(pDataIN[0]) : "";
             if (lEmpresa == "")
             {
@@ -189,7 +189,7 @@ namespace KGnDfdocServer
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Llamada("EjecutarSQL", pDataIN);
+            Llamada("EjecutarSQL", (object)pDataIN);
             if (pDataIN.Length == 0 || Convert.ToString(pDataIN[0]) == "")
             {
                 pDataOUT = new object[0];
