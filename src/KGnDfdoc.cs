@@ -55,9 +55,8 @@ namespace KGnDfdocBD
             Set_Appserver(g_valueA, g_valueB);
             //inicializa sesion 
             int iStatus = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-            // Only a login status of 1 is treated as failure here. ProgramLogin returns 0 when the
-            // login itself hits a communication error or timeout, so in that case the caller goes
-            // on to retry the original operation.
+            // A login status of 1 is a failure, also when the login itself hits a communication
+            // error or timeout.
             if (iStatus == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -77,8 +76,8 @@ namespace KGnDfdocBD
             g_valueA = valueA;
             g_valueB = valueB;
             ServiceWrapper<ServiceReference.IKGnDfdocWCF> _channelFactory = new KactusDiscovery.ServiceWrapper<ServiceReference.IKGnDfdocWCF>(valueA, valueB);
-            // Replaces the previous channel without closing it. Only the newest channel is closed
-            // by Dispose.
+            // The previous channel is aborted before it is replaced, so only one stays open.
+            if (com != null) ((IClientChannel)com).Abort();
             com = _channelFactory.Channel;
         }
         //*************************************************************************************
@@ -89,9 +88,9 @@ namespace KGnDfdocBD
 
 
         /// <summary>
-        /// Forwards a batch of updates; on a dropped session or timeout it logs in again and
-        /// retries once. Any failure in that retry escapes this method without being turned into a
-        /// COMException.
+        /// Forwards a batch of updates; on a dropped session it logs in again and retries once. Any
+        /// failure in that retry escapes this method without being turned into a COMException. A
+        /// timeout is not retried, because the server may already have applied the batch.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -115,13 +114,9 @@ namespace KGnDfdocBD
                 if (data == null) return DBNull.Value;
                 return data;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                //Si se cae la sesion inicia el server de nuevo
-                InicializaServer();
-                object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
-                if (data == null) return DBNull.Value;
-                return data;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (System.Exception ex)
             {
@@ -358,17 +353,17 @@ namespace KGnDfdocBD
             }
             catch (CommunicationException ex)
             {
-                // Connection failures during login do not throw. They return 0, with the error
+                // Connection failures during login do not throw. They return 1, with the error
                 // text and 0 placed in the output values.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.Exception ex)
             {
@@ -547,8 +542,9 @@ namespace KGnDfdocBD
         }
 
         /// <summary>
-        /// This is the only business method that logs in again and retries once after a drop or
-        /// timeout. An exception during the retry propagates unwrapped.
+        /// This is the only business method that logs in again and retries once after a drop. A
+        /// timeout is not retried, because the server may already have run the statement. An
+        /// exception during the retry propagates unwrapped.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -582,18 +578,9 @@ namespace KGnDfdocBD
                 pDataOUT = lParout;
                 return lCont_out;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                //Si se cae la sesion inicia el server de nuevo 
-                InicializaServer();
-
-                object[] lParin = (object[])pDataIN;
-                object[] lParout;
-
-                int lCont_out = com.EjecutarSQL(lParin, out lParout, out pStError);
-
-                pDataOUT = lParout;
-                return lCont_out;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception ex)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KGnDfdocBD;
@@ -129,18 +130,63 @@ namespace KGnDfdocBD.Tests
         }
 
         [Fact]
-        public void CaidaDeSesion_EjecutarSQLReconectaYFechaAvisaInactividad()
+        public void CaidaDeSesion_AS_GetRecordsReconectaYFechaAvisaInactividad()
         {
-            KGnDfdoc sql = Conectar("ana");
+            IAppServer registros = Conectar("ana");
             KGnDfdoc fecha = Conectar("luis");
             host.Abort();
             host = KGnDfdocWCF.Abrir(direccion);
-            object salida;
-            string error;
-            Assert.Equal(1, sql.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
-            Assert.Equal("SELECT 1", ((object[])salida)[0]);
+            object owner = "";
+            object parametros = "";
+            int contador;
+            Assert.Equal("", registros.AS_GetRecords("pruebaCaida", -1, out contador, 0, "", ref parametros, ref owner));
             COMException ex = Assert.Throws<COMException>(() => fecha.BuscarFechaServidor());
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
+        }
+
+        // Consola que retarda en el servidor las escrituras y cuenta las que recibe
+        private class ServidorLento : System.IO.StringWriter
+        {
+            public override void WriteLine(string valor)
+            {
+                if (valor.StartsWith("AS_ApplyUpdates") || valor.StartsWith("EjecutarSQL"))
+                {
+                    System.Threading.Thread.Sleep(1000);
+                }
+                base.WriteLine(valor);
+            }
+        }
+
+        [Fact]
+        public void RespuestaTardia_NoReenviaLaEscritura()
+        {
+            KGnDfdoc lotes = Conectar("ana");
+            KGnDfdoc sql = Conectar("luis");
+            // Un plazo corto en el canal hace que la respuesta llegue tarde, como en una red lenta
+            foreach (KGnDfdoc cliente in new[] { lotes, sql })
+            {
+                ((IContextChannel)typeof(KGnDfdoc).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente)).OperationTimeout = TimeSpan.FromMilliseconds(300);
+            }
+            System.IO.TextWriter consola = Console.Out;
+            ServidorLento servidor = new ServidorLento();
+            Console.SetOut(servidor);
+            try
+            {
+                int contador;
+                object owner = "";
+                object salida;
+                string error;
+                Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => lotes.AS_ApplyUpdates("pruebaLenta", "uno", 0, out contador, ref owner)).Message);
+                Assert.Contains("El tiempo de inactividad", Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "UPDATE t" }, out salida, out error)).Message);
+                System.Threading.Thread.Sleep(3000);
+            }
+            finally
+            {
+                Console.SetOut(consola);
+            }
+            string[] lineas = servidor.ToString().Split('\n');
+            Assert.Single(lineas, l => l.StartsWith("AS_ApplyUpdates"));
+            Assert.Single(lineas, l => l.StartsWith("EjecutarSQL"));
         }
 
         [Fact]
