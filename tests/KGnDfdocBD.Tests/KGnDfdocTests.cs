@@ -144,7 +144,7 @@ namespace KGnDfdocBD.Tests
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
         }
 
-        // Consola que retarda en el servidor las escrituras y cuenta las que recibe
+        // Consola que retarda en el servidor las escrituras y guarda las lineas que recibe
         private class ServidorLento : System.IO.StringWriter
         {
             public override void WriteLine(string valor)
