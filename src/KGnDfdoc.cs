@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
 using System.Runtime.InteropServices;
 using Midas;
 using KactusDiscovery;
