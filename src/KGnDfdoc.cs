@@ -34,8 +34,8 @@ namespace KGnDfdocBD
         private Object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_dnsDiscovery;
+        private string g_dnsName;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KGnDfdoc()
@@ -51,7 +51,7 @@ namespace KGnDfdocBD
         private void InicializaServer()
         {
             //Inicializa el servidor y crea una nueva imagen de conexion 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_dnsDiscovery, g_dnsName);
             //inicializa sesion 
             int iStatus = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             // A login status of 1 is a failure, also when the login itself hits a communication
@@ -72,8 +72,8 @@ namespace KGnDfdocBD
         {
             // Both values are kept so that InicializaServer can rebuild the channel after the
             // session drops.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_dnsDiscovery = valueA;
+            g_dnsName = valueB;
             ServiceWrapper<ServiceReference.IKGnDfdocWCF> _channelFactory = new KactusDiscovery.ServiceWrapper<ServiceReference.IKGnDfdocWCF>(valueA, valueB);
             // The previous channel is aborted before it is replaced, so only one stays open.
             if (com != null) ((IClientChannel)com).Abort();
