@@ -74,10 +74,10 @@ namespace KGnDfdocBD
             // session drops.
             g_dnsDiscovery = valueA;
             g_dnsName = valueB;
-            ServiceWrapper<ServiceReference.IKGnDfdocWCF> _channelFactory = new KactusDiscovery.ServiceWrapper<ServiceReference.IKGnDfdocWCF>(valueA, valueB);
+            ServiceWrapper<ServiceReference.IKGnDfdocWCF> lServicio = new ServiceWrapper<ServiceReference.IKGnDfdocWCF>(valueA, valueB);
             // The previous channel is aborted before it is replaced, so only one stays open.
             if (com != null) ((IClientChannel)com).Abort();
-            com = _channelFactory.Channel;
+            com = lServicio.Channel;
         }
         //*************************************************************************************
 
