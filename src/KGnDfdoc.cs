@@ -133,7 +133,7 @@ namespace KGnDfdocBD
             object[] sParams;
             // The service contract takes object[] by ref. A single non-array value is wrapped into
             // a one-element array; for example, 5 becomes { 5 }.
-            if ((Params is object[]) && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 sParams = (object[])Params;
             }
