@@ -36,7 +36,7 @@ namespace KGnDfdocBD
         private string g_Txterror;
         private string g_dnsDiscovery;
         private string g_dnsName;
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KGnDfdoc()
         {
@@ -115,7 +115,7 @@ namespace KGnDfdocBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -216,7 +216,7 @@ namespace KGnDfdocBD
             {
                 // Unlike a communication drop, a timeout here is not retried. The caller gets the
                 // type name followed by the inactivity message.
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -242,7 +242,7 @@ namespace KGnDfdocBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -268,7 +268,7 @@ namespace KGnDfdocBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -294,7 +294,7 @@ namespace KGnDfdocBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -320,7 +320,7 @@ namespace KGnDfdocBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -400,11 +400,11 @@ namespace KGnDfdocBD
             catch (CommunicationException ex)
             {
                 // Generic is not retried after a drop; the caller receives the inactivity message.
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -426,11 +426,11 @@ namespace KGnDfdocBD
             {
                 // These business methods separate the type name and the message with two spaces.
                 // The IAppServer methods put no separator between them.
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -450,11 +450,11 @@ namespace KGnDfdocBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -477,11 +477,11 @@ namespace KGnDfdocBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -503,11 +503,11 @@ namespace KGnDfdocBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -528,11 +528,11 @@ namespace KGnDfdocBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -579,7 +579,7 @@ namespace KGnDfdocBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
