@@ -494,8 +494,7 @@ namespace KGnDfdocBD
             try
             {
                 object[] parin = (object[])pDataIN;
-                int lcont_out = com.GenerarRMT(parin);
-                return lcont_out;
+                return com.GenerarRMT(parin);
             }
             catch (FaultException ex)
             {
